@@ -113,6 +113,19 @@ namespace BeldeNor
             return item;
         }
 
+        /// <summary>
+        /// Expands a 16-bit word into sixteen flags, bit 0 first.
+        /// </summary>
+        public static bool[] ConvertToBool(ushort value)
+        {
+            bool[] flags = new bool[16];
+            for (int i = 0; i < flags.Length; i++)
+            {
+                flags[i] = (value & (1 << i)) != 0;
+            }
+            return flags;
+        }
+
         public static void WriteLogFile(string LogText)
         {
             try
