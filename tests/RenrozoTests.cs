@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading;
+using Relay;
 using Renrozo;
 using Xunit;
 
@@ -13,7 +14,7 @@ namespace Tests
     {
         private const int VendorId = 0x2AA3;
         private const int ProductId = 0x0001;
-        private readonly Pty m_Line = new Pty();
+        private readonly Line m_Line = new Line();
         private readonly UsbBulkDevice m_Device = new UsbBulkDevice();
 
         public UsbBulkDeviceTests()

@@ -1,3 +1,4 @@
+using BeldeNor;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -171,7 +172,7 @@ namespace SMS500Communication
 
         internal OSAProtocol.RESULT Transmit(SMS500Comms commsExt, TRANSMIT_CONFIG transferConfig, bool translateRequestType = true)
         {
-            Common.WriteLogEntry( string.Format("OSAProtocol.Transmit >> begin execution"));
+            Common.WriteLogFile( string.Format("OSAProtocol.Transmit >> begin execution"));
             // Creating the packet generation input variables.
 
             commsExt.m_taskCurrent.taskState.sLastMsg = "About to transmit";
@@ -195,7 +196,7 @@ namespace SMS500Communication
                 numPackets += (uint)transferConfig.Data.Length / 255;
             }          
 
-            Common.WriteLogEntry(string.Format("OSAProtocol.Transmit >> This is NOT fragmented commnucation"));
+            Common.WriteLogFile(string.Format("OSAProtocol.Transmit >> This is NOT fragmented commnucation"));
 
             // Each pass rebuilds the packet from transferConfig because AssemblePacket's result
             // replaces packetConfig.Data; reusing it would frame an already framed packet.
@@ -322,7 +323,7 @@ namespace SMS500Communication
 
         internal OSAProtocol.RESULT ReadFrag(SMS500Comms commsExt, TRANSMIT_CONFIG transferConfig, bool translateRequestType)
         {
-            Common.WriteLogEntry(string.Format("OSAProtocol.ReadFrag >> Executing function"));
+            Common.WriteLogFile(string.Format("OSAProtocol.ReadFrag >> Executing function"));
 
             OSAProtocol.RESULT transStatus = OSAProtocol.RESULT.SUCCESSFUL;
             List<byte> dataBytes = new List<byte>();

@@ -1,5 +1,6 @@
 namespace SMS500Communication
 {
+    using BeldeNor;
     using Renrozo;
     using System;
     using System.Collections.Generic;
@@ -492,22 +493,22 @@ namespace SMS500Communication
                 catch (AccessViolationException ex)
                 {
                     var mb = MethodBase.GetCurrentMethod();
-                    Common.WriteLogEntry(string.Format("Exception in {0}.{1} with message: {2} ", mb.ReflectedType.Name, mb.Name, ex.Message));
+                    Common.WriteLogFile(string.Format("Exception in {0}.{1} with message: {2} ", mb.ReflectedType.Name, mb.Name, ex.Message));
                 }
                 catch (System.Reflection.TargetInvocationException ex)
                 {
                     var mb = MethodBase.GetCurrentMethod();
-                    Common.WriteLogEntry(string.Format("Exception in {0}.{1} with message: {2} ", mb.ReflectedType.Name, mb.Name, ex.Message));
+                    Common.WriteLogFile(string.Format("Exception in {0}.{1} with message: {2} ", mb.ReflectedType.Name, mb.Name, ex.Message));
                 }
                 catch (RenrozoException ex)
                 {
                     var mb = MethodBase.GetCurrentMethod();
-                    Common.WriteLogEntry(string.Format("Exception in {0}.{1} with message: {2} ", mb.ReflectedType.Name, mb.Name, ex.Message));
+                    Common.WriteLogFile(string.Format("Exception in {0}.{1} with message: {2} ", mb.ReflectedType.Name, mb.Name, ex.Message));
                 }
                 catch (Exception ex)
                 {
                     var mb = MethodBase.GetCurrentMethod();
-                    Common.WriteLogEntry(string.Format("Exception in {0}.{1} with message: {2} ", mb.ReflectedType.Name, mb.Name, ex.Message));
+                    Common.WriteLogFile(string.Format("Exception in {0}.{1} with message: {2} ", mb.ReflectedType.Name, mb.Name, ex.Message));
                 }
 
 
@@ -535,7 +536,7 @@ namespace SMS500Communication
 
                 if (m_COMDev.COMport == null || !m_COMDev.COMport.IsOpen)
                 {
-                    Common.WriteLogEntry("Opening COM port!");
+                    Common.WriteLogFile("Opening COM port!");
                     if (m_COMDev.COMcomms == null)
                     {
                         m_COMDev.COMcomms = new SerialComms();
@@ -568,7 +569,7 @@ namespace SMS500Communication
             {
                 if (!m_COMDev.m_RemoteConnection)
                 {
-                    Common.WriteLogEntry("Closing COM port!");
+                    Common.WriteLogFile("Closing COM port!");
                     m_COMDev.COMcomms.ClosePort(m_COMDev.COMport);
                 }
             }

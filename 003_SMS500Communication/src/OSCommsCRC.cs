@@ -27,7 +27,7 @@ namespace SMS500Communication
         {
             List<byte> CRCBytes = new List<byte>();
 
-            // An unknown type leaves the list empty. CRC_16_CCITT adds two bytes.
+            // An unknown type leaves the list empty. CRC_16_CCITT adds two bytes, CRC_32 four.
             switch (type)
             {
                 case Type.CRC_16_CCITT:
@@ -36,7 +36,7 @@ namespace SMS500Communication
                 case Type.CRC_32:
                     // Called with seed 0 and the reflected polynomial 0xEDB88320.
                     uint i = CRC32.Compute(data.ToArray(), 0xEDB88320, 0);
-                    CRCBytes.Add(Convert.ToByte(i));
+                    CRCBytes.AddRange(BitConverter.GetBytes(i));
                     break;
 
             }

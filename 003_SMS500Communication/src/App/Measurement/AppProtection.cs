@@ -1,7 +1,7 @@
 namespace SMS500Communication.App.Measurement
 {
     using SMS500Communication.App.APPBreakerMonitor;
-    using SMS500Communication.Services.USB;
+    using BeldeNor;
     using System;
     using System.Collections.Generic;
     using System.Linq;
@@ -330,6 +330,21 @@ namespace SMS500Communication.App.Measurement
                 var readStartOffset = startOffset;
                 startOffset += size;
                 return OSAProtocol.ProcessPacket<HWFault_Status>(data, readStartOffset);
+            }
+        }
+
+        /// <summary>
+        /// The status of one pilot tag. It holds no fields, so it takes up no bytes of the block.
+        /// </summary>
+        public class AppPilotTag_Tag
+        {
+            public static ushort size = 0;
+
+            internal AppPilotTag_Tag Set(byte[] data, ref ushort startOffset)
+            {
+                var readStartOffset = startOffset;
+                startOffset += size;
+                return OSAProtocol.ProcessPacket<AppPilotTag_Tag>(data, readStartOffset);
             }
         }
 

@@ -1,6 +1,6 @@
 namespace SMS500Communication.App.Measurement
 {
-    using SMS500Communication.Services.USB;
+    using BeldeNor;
     using System.Collections.Generic;
     using System.Linq;
     using System;
