@@ -10,6 +10,6 @@ dotnet build ObleTia.slnx -nologo -v q
 find . -path '*/bin/*' -name Renrozo.dll -execdir cp "$PWD/build/native/libUSBBulk.so" . \;
 if [ "${1:-}" = test ]; then
   packages=$(dotnet nuget locals global-packages --list | sed 's/^global-packages: *//')
-  LD_PRELOAD="$PWD/build/native/libptyshim.so" \
+  xvfb-run -a -s "-screen 0 1280x1024x24" env LD_PRELOAD="$PWD/build/native/libptyshim.so" \
     mono "$packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe" tests/bin/Debug/net48/Tests.dll -noshadow
 fi
