@@ -98,7 +98,7 @@ namespace Relay
                     Thread.Sleep(20);
                     continue;
                 }
-                var buffer = new byte[count - data.Count];
+                var buffer = new byte[Math.Min(count - data.Count, 4096)];
                 var n = (int)read(m_Master, buffer, (IntPtr)buffer.Length);
                 if (n > 0)
                 {
