@@ -113,6 +113,11 @@ namespace Tests
                 Assert.False(UsbBulkDevice.IsDeviceIdPresent(0));
                 Assert.Equal(count - 1, UsbBulkDevice.DeviceCount);
 
+                // Opening the unplugged device again fails, as on the first open.
+                m_Device.Close();
+                Assert.Throws<RenrozoException>(() => m_Device.Open());
+                Assert.False(m_Device.IsOpened);
+
                 UsbBulkDevice.AddAllowedDeviceItem(VendorId, ProductId);
                 Assert.Equal(UsbBulkDeviceEvent.Added, notified.EventOccurred);
                 Assert.True(UsbBulkDevice.IsDeviceIdPresent(0));
@@ -130,6 +135,7 @@ namespace Tests
             Assert.Throws<RenrozoException>(() => m_Device.Write(new byte[1], 1));
             var outOfRange = Assert.Throws<RenrozoException>(() => m_Device.Open(UsbBulkDevice.MaxNumDevices));
             Assert.IsType<IndexOutOfRangeException>(outOfRange.InnerException);
+            Assert.False(UsbBulkDevice.IsDeviceIdPresent(UsbBulkDevice.MaxNumDevices - 1));
             Assert.Contains("does not exist", Assert.Throws<RenrozoException>(() => new UsbBulkDevice(1)).Message);
         }
     }

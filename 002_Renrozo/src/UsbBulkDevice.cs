@@ -203,14 +203,18 @@ namespace Renrozo {
 				// The entry records deviceId as it is at subscription time, so subscribe after
 				// Open. An instance that subscribes before Open is stored with -1 and never
 				// matches a removal index.
-				Inst.ObjInstances.Add(new DeviceInstances(deviceId, this));
+				lock (LockObject) {
+					Inst.ObjInstances.Add(new DeviceInstances(deviceId, this));
+				}
 				Events.AddHandler(this, value);
 			}
 			remove {
 				// List.Remove finds the entry by struct value equality, so it only matches if
 				// deviceId has not changed since the handler was added. Only the first matching
 				// entry is removed.
-				Inst.ObjInstances.Remove(new DeviceInstances(deviceId, this));
+				lock (LockObject) {
+					Inst.ObjInstances.Remove(new DeviceInstances(deviceId, this));
+				}
 				Events.RemoveHandler(this, value);
 			}
 		}
@@ -229,7 +233,7 @@ namespace Renrozo {
                 }
 
 				// The index from the driver is used directly as an array index. The table has
-				// MaxNumDevices - 1 slots, 0 to 254, and any other index throws here, inside the
+				// MaxNumDevices slots, 0 to 255, and any other index throws here, inside the
 				// native callback.
 				Inst.DeviceIdPresent[deviceIndex] = true;
 			}
@@ -254,18 +258,21 @@ namespace Renrozo {
 			// OnDeviceNotification handlers have returned.
 			if (eventOccurred == UsbBulkDeviceEvent.Removed) {
 				// finde and inform only the instances of the same device index id
-				List<DeviceInstances> specificDevices = Inst.ObjInstances.FindAll(
-				delegate(DeviceInstances d)
-				{
-					// The int is compared with the uint argument by widening both to long, so an
-					// entry stored with -1 never equals any device index.
-					if (d.deviceIndex == deviceIndex) {
-						return true;
-					} else {
-						return false;
+				List<DeviceInstances> specificDevices;
+				lock (LockObject) {
+					specificDevices = Inst.ObjInstances.FindAll(
+					delegate(DeviceInstances d)
+					{
+						// The int is compared with the uint argument by widening both to long, so an
+						// entry stored with -1 never equals any device index.
+						if (d.deviceIndex == deviceIndex) {
+							return true;
+						} else {
+							return false;
+						}
 					}
+					);
 				}
-				);
 
 				// Send notivication to the actual api object instance
 				foreach (DeviceInstances d in specificDevices) {
@@ -427,7 +434,7 @@ namespace Renrozo {
 				// An empty buffer means the name has not been fetched yet. The first successful
 				// call fills it and later reads return the cached text without calling the driver.
 				// A failed call returns null and is tried again next time. The buffer is created
-				// in Open, so this must not be read before the first Open.
+				// in Open, so this must not be read before the first Open that finds the device.
 				if (_VendorName.Length == 0 && NativeMethods.GetVendorName(hDevice, _VendorName, (uint)_VendorName.Capacity) == 0) {
 					return null;
 				}
@@ -448,7 +455,7 @@ namespace Renrozo {
 			get {
 				// This uses the same lazy caching as VendorName: empty means not yet fetched, a
 				// zero return from the driver gives null, and the buffer exists only after the
-				// first Open.
+				// first Open that finds the device.
 				if (_ProductName.Length == 0 && NativeMethods.GetProductName(hDevice, _ProductName, (uint)_ProductName.Capacity) == 0) {
 					return null;
 				}
@@ -464,7 +471,7 @@ namespace Renrozo {
 		/// </summary>
 		public int deviceId { get; private set; }
 		/// <summary>
-		/// ConfigDescriptor and SerialNo are filled on the first Open. hDevice is 0 whenever the
+		/// ConfigDescriptor and SerialNo are filled on the first Open of an id. hDevice is 0 whenever the
 		/// instance is closed.
 		/// </summary>
 		byte[] ConfigDescriptor;
@@ -581,9 +588,9 @@ namespace Renrozo {
 				// text.
 				_DriverCompileDate = new StringBuilder(MaxNumDevices);
 				Inst = new UsbBulkDeviceInstance();
-				// The tables hold MaxNumDevices - 1 = 255 entries, indices 0 to 254.
-				Inst.DeviceIdPresent = new bool[MaxNumDevices - 1];
-				Inst.OpenCnt = new int[MaxNumDevices - 1];
+				// The tables hold MaxNumDevices = 256 entries, indices 0 to 255.
+				Inst.DeviceIdPresent = new bool[MaxNumDevices];
+				Inst.OpenCnt = new int[MaxNumDevices];
 				Inst.AllowedDeviceList = new List<UsbIdList>();
 				Inst.ObjInstances = new List<DeviceInstances>();
 				// LockObject must exist before Init registers the callback, because every Added or
@@ -625,10 +632,10 @@ namespace Renrozo {
 			// The capacity of 255 characters is passed to the driver as the buffer limit.
 			StringBuilder SerialStr = new StringBuilder(MaxNumDevices - 1);
 			hDevice = NativeMethods.Open((UInt32)id);
-			// This opens a separate native handle by id, independent of any instance. A nonzero
-			// return is success. If it fails, the string stays empty and an empty string is
-			// returned.
-			if (NativeMethods.GetSN(hDevice, SerialStr, (uint)SerialStr.Capacity) != 0) {
+			// This opens a separate native handle by id, independent of any instance. If reading
+			// the serial number fails, the string stays empty and an empty string is returned.
+			NativeMethods.GetSN(hDevice, SerialStr, (uint)SerialStr.Capacity);
+			if (hDevice != 0) {
 				NativeMethods.Close(hDevice); // Close the device again for now.
 			}
 			return SerialStr.ToString();
@@ -646,7 +653,7 @@ namespace Renrozo {
 		/// </returns>
 		[ComVisible(false)]
 		public static Boolean IsDeviceIdPresent(int id) {
-			// The id indexes the presence table directly, so an id outside 0 to 254 throws
+			// The id indexes the presence table directly, so an id outside 0 to 255 throws
 			// IndexOutOfRangeException.
 			return Inst.DeviceIdPresent[id];
 		}
@@ -882,7 +889,12 @@ namespace Renrozo {
 				throw new RenrozoException(String.Format("Id is out of range Allowed id are 0 - {0}", MaxNumDevices - 1), new IndexOutOfRangeException());
 			}
 			// deviceId must be set before Open(), which passes it to the driver and uses it to
-			// index OpenCnt.
+			// index OpenCnt. Another id closes the device held so far, and its serial number and
+			// config descriptor are read again.
+			if (id != deviceId) {
+				Close();
+				Initialized = false;
+			}
 			deviceId = id;
 			Open();
 		}
@@ -899,6 +911,12 @@ namespace Renrozo {
 			if (!IsOpened) {
 				// The id is cast to UInt32 for the driver, so -1 becomes 4294967295.
 				hDevice = NativeMethods.Open((UInt32)deviceId);
+				// A zero handle means the driver could not open this id, on this or any later
+				// Open.
+				if (hDevice == 0) {
+					string exceptionDesc = string.Format(CultureInfo.CurrentCulture, "Invalid id used, {0} does not exist", deviceId);
+					throw new RenrozoException(exceptionDesc);
+				}
 				// Buffers are allocated, and the serial number and config descriptor fetched, only
 				// on the first successful open of this instance. Initialized stays false if any
 				// check below throws, so the next Open runs the whole block again.
@@ -907,18 +925,17 @@ namespace Renrozo {
 					_VendorName = new StringBuilder(MaxNumDevices);
 					_ProductName = new StringBuilder(MaxNumDevices);
 					ConfigDescriptor = new Byte[MaxNumDevices - 1];
-                    // A zero handle means the driver could not open this id. The buffers above are
-                    // allocated before this check, so they exist even after the throw.
-                    if (hDevice == 0) {
-						string exceptionDesc = string.Format(CultureInfo.CurrentCulture, "Invalid id used, {0} does not exist", deviceId);
-						throw new RenrozoException(exceptionDesc);
-					}
-					// A zero return from the driver is failure. The throw leaves IsOpened false,
-					// so Read and Write keep rejecting this instance.
+					// A zero return from the driver is failure. The handle is closed again, and
+					// the throw leaves IsOpened false, so Read and Write keep rejecting this
+					// instance.
 					if (NativeMethods.GetSN(hDevice, SerialNo, (uint)SerialNo.Capacity) == 0) {
+						NativeMethods.Close(hDevice);
+						hDevice = 0;
 						throw new RenrozoException("The serial number could not be retrieved");
 					}
                     if (NativeMethods.GetConfigDescriptor(hDevice, ConfigDescriptor, ConfigDescriptor.Length) == 0) {
+						NativeMethods.Close(hDevice);
+						hDevice = 0;
 						throw new RenrozoException("The config descriptor could not retrieved");
 					}
 					Initialized = true;
@@ -1210,7 +1227,9 @@ namespace Renrozo {
 				Disposed = true;
 				// deviceId is unchanged by Close, so this matches an entry added by OnRemove with
 				// the same id and instance. Only the first such entry is removed.
-				Inst.ObjInstances.Remove(new DeviceInstances(deviceId,this));
+				lock (LockObject) {
+					Inst.ObjInstances.Remove(new DeviceInstances(deviceId,this));
+				}
 			}
 		}
 		#endregion
