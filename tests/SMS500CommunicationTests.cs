@@ -96,6 +96,9 @@ namespace Tests
             var comms = new SMS500Comms(device);
             Assert.True(comms.Read(OSADIT.ADDRESS.OBLETIA_STATUS_DIT_ADDRESS, 20), comms.m_taskCurrent.taskState.sExceptionMsg);
             Assert.Equal(30, ((OBLETIA.Status)comms.m_taskCurrent.Result).threshold);
+
+            // A unit that is not attached is not reached through the first one.
+            Assert.False(new SMS500Comms(new OSDevice.USBDevice("0000000", 1)).Read(OSADIT.ADDRESS.OBLETIA_STATUS_DIT_ADDRESS, 20));
         }
 
         [Fact]
@@ -104,6 +107,11 @@ namespace Tests
             var data = Enumerable.Range(0, 600).Select(i => (byte)(i * 7)).ToArray();
             Assert.True(m_Comms.Write(OSADIT.ADDRESS.OSADIT_HUB_SDCARD_FILE_WRITE_READ, data));
             Assert.Equal(data, Read<byte[]>(OSADIT.ADDRESS.OSADIT_HUB_SDCARD_FILE_WRITE_READ, 600));
+
+            // 256 bytes go out as one fragment, and 512 come back as two.
+            var config = new OSAProtocol.TRANSMIT_CONFIG { requestType = OSAProtocol.REQUEST.WRITE, DITAddress_Command = (uint)OSADIT.ADDRESS.OSADIT_HUB_SDCARD_FILE_WRITE_READ, Data = new byte[256], size = 256, SizeMax = 256 };
+            new OSAProtocol().WriteFrag(m_Comms, config, true);
+            Assert.Equal(new byte[256].Concat(data.Skip(256).Take(256)), Read<byte[]>(OSADIT.ADDRESS.OSADIT_HUB_SDCARD_FILE_WRITE_READ, 512));
         }
 
         [Fact]
@@ -221,11 +229,12 @@ namespace Tests
             Assert.Equal("03-12050042", factory.serialNumber);
             Assert.Equal(new object[] { 3u, (ushort)1, (ushort)2, (ushort)24 }, new object[] { factory.modelId, factory.pretestDate, factory.calibrationDate, offset });
 
-            offset = 0;
-            var firmware = new OBLETIA.FirmwareSetup().Set(Enumerable.Range(0, 56).Select(i => (byte)i).ToArray(), ref offset);
-            Assert.Equal("10111213", firmware.fwvernow);
-            Assert.Equal(BitConverter.ToUInt16(new byte[] { 32, 33 }, 0), firmware.swfeaturecnt);
-            Assert.Equal("2C-2D-2E-2F-30-31-32-33-34-35-36-37", firmware.footer);
+            offset = 4;
+            var firmware = new OBLETIA.FirmwareSetup().Set(Enumerable.Range(0, 60).Select(i => (byte)i).ToArray(), ref offset);
+            Assert.Equal("14151617", firmware.fwvernow);
+            Assert.Equal(BitConverter.ToUInt16(new byte[] { 36, 37 }, 0), firmware.swfeaturecnt);
+            Assert.Equal("30-31-32-33-34-35-36-37-38-39-3A-3B", firmware.footer);
+            Assert.Equal(60, offset);
         }
 
         [Fact]
@@ -243,14 +252,18 @@ namespace Tests
             Assert.Equal(new object[] { "Root\\LOG.TXT", 200u }, new object[] { file.FullPath, file.Size });
             Assert.Equal("Root\\DATA\\", files.GetDirectory().Single().Path);
             Assert.Single(files.GetDirectory("DATA"));
+            Assert.Single(files.GetFile("Root"));
         }
 
         [Fact]
         public void RTCStatusGivesTheDateOr2000()
         {
             var rtc = new AppProtection.RTC_Status { RTC_SS = 5, RTC_MM = 4, RTC_HH = 3, RTC_DOM = 2, RTC_MNTH = 1, RTC_YRS = 26 };
-            Assert.Equal(new DateTime(26, 1, 2, 3, 4, 5), rtc.Get());
+            Assert.Equal(new DateTime(2026, 1, 2, 3, 4, 5), rtc.Get());
             rtc.RTC_MNTH = 13;
+            Assert.Equal(new DateTime(2000, 1, 1), rtc.Get());
+            rtc.RTC_MNTH = 4;
+            rtc.RTC_DOM = 31;
             Assert.Equal(new DateTime(2000, 1, 1), rtc.Get());
         }
     }

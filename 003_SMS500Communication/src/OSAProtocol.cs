@@ -332,7 +332,8 @@ namespace SMS500Communication
             OSAProtocol.VERIFY_PACKET packetVerify;
 
             bool bComplete = false;
-            bool bLastPacket = false;
+            // The first request is the final one when it asks for the whole size.
+            bool bLastPacket = transferConfig.size < 0x101;
 
             // The retry budget covers the whole transfer and is never reset on success, so five
             // failures in total end it. transferConfig.retryCount is not used here.
@@ -345,7 +346,7 @@ namespace SMS500Communication
             // For example, size 600 gives 2, incremented to 3: fragments of 256, 256 and 88 bytes.
             numPackets = transferConfig.size / 256;
 
-            if ((numPackets > 256) && ((numPackets % 256) != 0) || (numPackets < 257))
+            if ((transferConfig.size > 256) && ((transferConfig.size % 256) != 0) || (transferConfig.size < 256))
             {
                 numPackets++;
             }
@@ -496,7 +497,7 @@ namespace SMS500Communication
             numPackets = ( (uint)transferConfig.Data.Length / 256);
 
             // For example, 600 bytes give 2, incremented to 3 fragments of 256, 256 and 88 bytes.
-            if ((transferConfig.Data.Length > 256) && ((transferConfig.Data.Length % 256) != 0) || (transferConfig.Data.Length < 257))
+            if ((transferConfig.Data.Length > 256) && ((transferConfig.Data.Length % 256) != 0) || (transferConfig.Data.Length < 256))
             {
                 numPackets ++;
             }

@@ -52,6 +52,7 @@ namespace SMS500Communication
 
         private CommunicationType m_commType;
         private Renrozo.UsbBulkDevice m_USBDev;
+        private int m_USBDevID;
         private OSDevice.COMDevice m_COMDev;
         private WorkerState m_State = new WorkerState();
         /// <summary>
@@ -153,8 +154,8 @@ namespace SMS500Communication
         }
 
         /// <summary>
-        /// A USB device gets a new, unopened UsbBulkDevice that is not tied to the given device;
-        /// the first WriteRead opens device id 0. A COM device is kept by reference, so its port
+        /// A USB device gets a new, unopened UsbBulkDevice; the first WriteRead opens the given
+        /// device's id, or id 0 when it has none. A COM device is kept by reference, so its port
         /// and SerialComms are shared with the caller. Any other type leaves m_commType UNASSIGNED,
         /// so WriteRead returns an empty array and Write returns false.
         /// </summary>
@@ -164,6 +165,7 @@ namespace SMS500Communication
             {
                 m_commType = CommunicationType.USB;
                 m_USBDev = new UsbBulkDevice();
+                m_USBDevID = ((OSDevice.USBDevice)device).m_USBDevID ?? 0;
             }
             if (device.GetType() == typeof(OSDevice.COMDevice))
             {
@@ -301,8 +303,8 @@ namespace SMS500Communication
 
             if (m_USBDev != null)
             {
-                // If the device is closed, this call only releases the old handle and opens device
-                // id 0 with the default timeouts. DataTx is not sent and an empty array is
+                // If the device is closed, this call only releases the old handle and opens the
+                // device's id with the default timeouts. DataTx is not sent and an empty array is
                 // returned, so the caller must call again.
                 if (!m_USBDev.IsOpened)
                 {
@@ -314,9 +316,9 @@ namespace SMS500Communication
                     //
                     UsbBulkDevice.AddAllowedDeviceItem(VendorID, ProductID);
 
-                    if (UsbBulkDevice.IsDeviceIdPresent(0))
+                    if (UsbBulkDevice.IsDeviceIdPresent(m_USBDevID))
                     {
-                        m_USBDev = new UsbBulkDevice(0);
+                        m_USBDev = new UsbBulkDevice(m_USBDevID);
                         m_USBDev.WriteTimeout = (int)OSAProtocol.DEFAULT_TIMEOUT;
                         m_USBDev.ReadTimeout  = (int)OSAProtocol.DEFAULT_TIMEOUT;
                     }
@@ -325,11 +327,10 @@ namespace SMS500Communication
                 {
                     try
                     {
-                        // The first read asks for the 4-byte header only.
-                        returnData = new byte[4];
-
                         if (Write_USB(ref DataTx, bgw)) // Use the post command only method to send the data.
                         {
+                            // The first read asks for the 4-byte header only.
+                            returnData = new byte[4];
                             nCount = m_USBDev.ReadTimed(returnData, returnData.Length, m_USBDev.ReadTimeout); // Attempt to read all of the data first.
 
                             if (nCount > 0)
@@ -409,17 +410,19 @@ namespace SMS500Communication
                             }
                             else
                             {
-                                // With no reply, the 4-byte zero buffer is returned as it is.
+                                // With no reply, an empty array is returned.
+                                returnData = new byte[0];
                                 if (bgw != null) bgw.ReportProgress(0, new OSComms.WorkerState { sLastMsg = "USBBULK_ReadWrite Function failed. Could not get return packet length!" });
                             }
                         }
                     }
                     catch (Exception ex)
                     {
-                        // Errors are recorded in m_State rather than thrown, and whatever was read
-                        // so far is returned.
+                        // Errors are recorded in m_State and thrown on to the caller, as on the
+                        // COM path.
                         m_State.bException = true;
                         m_State.sExceptionMsg = ex.Message;
+                        throw;
                     }
                 }
             }

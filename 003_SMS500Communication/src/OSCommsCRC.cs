@@ -127,13 +127,13 @@ namespace SMS500Communication
                     crctable[j] = csr;
                 }
                 int index = 0;
-                do
+                while (nBytes-- > 0)
                 {
                     crc ^= pData[index++];
                     crc = crctable[(crc & 15)] ^ (crc >> 4);
                     crc = crctable[(crc & 15)] ^ (crc >> 4);
 
-                } while ( --nBytes >= 1);
+                }
 
                 return crc;
             }

@@ -52,7 +52,7 @@ namespace SMS500Communication.DTO
             // Matches only entries whose attribute equals Archive exactly, so Archive combined
             // with other flags is left out.
             var foldersFolders = fileSystemObjects.Where(p => p.Attribute == FileAttributes.Archive).ToList<FileSystemObject>();
-            if (folderPath != null) foldersFolders = fileSystemObjects.Where(p => p.Path.Contains(folderPath)).ToList<FileSystemObject>();
+            if (folderPath != null) foldersFolders = foldersFolders.Where(p => p.Path.Contains(folderPath)).ToList<FileSystemObject>();
             return foldersFolders;
         }
         public class FileSystemObject

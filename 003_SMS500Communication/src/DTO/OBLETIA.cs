@@ -234,10 +234,9 @@ namespace SMS500Communication.DTO
             }
             internal FirmwareSetup Set(byte[] data, ref ushort startOffset)
             {
+                // Field offsets below count from the block's start; the caller moves on by 56.
+                var offset = startOffset;
                 startOffset += size;
-                // Field offsets below count from index 0 of data; startOffset only moves the
-                // caller on by 56.
-                var offset = 0;
                 header = BitConverter.ToString(data, offset, 16);
                 offset += 16;
                 // Example: bytes 01 02 0A FF give "01020AFF".

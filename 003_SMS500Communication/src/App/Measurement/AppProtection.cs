@@ -381,7 +381,8 @@ namespace SMS500Communication.App.Measurement
             /// <summary>
             /// Returns 1 Jan 2000 when seconds, minutes, hours, day, month or year falls outside
             /// the range tested below. Negative bytes are caught by the lower-bound tests. Accepted
-            /// ranges are seconds and minutes 0-59, hours 0-23, day 1-31, month 1-12 and year 1-98.
+            /// ranges are seconds and minutes 0-59, hours 0-23, day 1 to the month's length, month
+            /// 1-12 and year 1-98, which counts from 2000.
             /// </summary>
             public DateTime Get()
             {
@@ -409,7 +410,11 @@ namespace SMS500Communication.App.Measurement
                 {
                     return new DateTime(2000, 01, 01);
                 }
-                return new DateTime(RTC_YRS, RTC_MNTH, RTC_DOM, RTC_HH, RTC_MM, RTC_SS);
+                if (RTC_DOM > DateTime.DaysInMonth(2000 + RTC_YRS, RTC_MNTH))
+                {
+                    return new DateTime(2000, 01, 01);
+                }
+                return new DateTime(2000 + RTC_YRS, RTC_MNTH, RTC_DOM, RTC_HH, RTC_MM, RTC_SS);
             }
         }
 
