@@ -5,6 +5,7 @@ using System.Linq;
 using BeldeNor;
 using BeldeNor.DataAccess;
 using BeldeNor.Example;
+using ServiceStack.DataAnnotations;
 using Xunit;
 
 namespace Tests
@@ -79,10 +80,11 @@ namespace Tests
         [Fact]
         public void WriteLogFileRollsOverPast2KB()
         {
-            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            // The log's folder is made with its first line.
+            var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             Common.LogPath = Path.Combine(folder, "log.txt");
             Common.WriteLogFile("first");
-            Assert.Contains("\tfirst", File.ReadAllText(Common.LogPath));
+            Assert.Contains("\tfirst", File.ReadAllText(Path.Combine(folder, "log.txt")));
 
             Common.LogFileRetain = true;
             try
@@ -124,6 +126,20 @@ namespace Tests
     /// </summary>
     public class DataHelperTests
     {
+        /// <summary>
+        /// A row of CustomerOrder whose columns are plain value types, its key set by the caller.
+        /// </summary>
+        [Alias("CustomerOrder")]
+        public class PlainOrder
+        {
+            [PrimaryKey]
+            public int Id { get; set; }
+            [References(typeof(Customer))]
+            public int CustomerId { get; set; }
+            public string Item { get; set; }
+            public int Quantity { get; set; }
+        }
+
         private readonly Customer m_Ann = new Customer { Name = "Ann", City = "Oslo" };
         private readonly Customer m_Bob = new Customer { Name = "O'Brien", City = "Bergen" };
         private CustomerOrder m_Order;
@@ -150,6 +166,11 @@ namespace Tests
             Assert.Equal(1, m_Order.Id);
             Assert.Equal(5, DataHelper.GetByPK<CustomerOrder>(1).Quantity);
             Assert.Single(DataHelper.Select(new CustomerOrder()));
+
+            var plain = new PlainOrder { CustomerId = 2, Item = "Lamp", Quantity = 1 };
+            DataHelper.Change(ref plain);
+            Assert.Equal(0, plain.Id);
+            Assert.Equal("Lamp", DataHelper.GetByPK<PlainOrder>(0).Item);
         }
 
         [Fact]
@@ -169,6 +190,7 @@ namespace Tests
             Assert.Equal("Ann", DataHelper.GetParent<Customer, CustomerOrder>(m_Order).Name);
             Assert.Equal("Relay", DataHelper.GetChild<CustomerOrder, Customer>(m_Ann).Single().Item);
             Assert.Empty(DataHelper.GetChild<CustomerOrder, Customer>(m_Bob));
+            Assert.Equal("Relay", DataHelper.GetChild<PlainOrder, Customer>(m_Ann).Single().Item);
         }
 
         [Fact]

@@ -130,11 +130,12 @@ namespace BeldeNor
         {
             try
              { 
-                if (!Directory.Exists(Path.GetDirectoryName(LogPath)) || Path.GetFileName(LogPath)=="")
+                if (LogPath == null || Path.GetFileName(LogPath)=="")
                 {
                     string FileName = new StackTrace().GetFrame(1).GetMethod().ReflectedType.Namespace;
                     LogPath = Path.Combine(LogPath ?? Path.GetTempPath(), FileName + ".txt");
                 }
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(LogPath)));
                 
                 File.AppendAllLines(LogPath, new List<string> { DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss") + "\t" + LogText });
 
@@ -172,7 +173,7 @@ namespace BeldeNor
                     }
                     else
                     {
-                        result += string.Format("{1}Object Type: {0})", objProperties[i].GetType(), Environment.NewLine);
+                        result += string.Format("{1}Object Type: {0})", objProperties[i].PropertyType, Environment.NewLine);
                     }
                 }
                 result += string.Format("{1}End || Object Type: {0}{1}{1}", item.GetType().Name, Environment.NewLine);

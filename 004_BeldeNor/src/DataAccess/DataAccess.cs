@@ -49,7 +49,6 @@ namespace BeldeNor.DataAccess
         }
         public static List<C> GetChild<C, P>(P parent) where C : new()
         {
-            C EmptyChild = new C();
             var PK = ModelDefinition<P>.Definition.PrimaryKey.GetValue(parent);
             foreach (var FieldDefinition in ModelDefinition<C>.Definition.FieldDefinitions)
             {
@@ -57,8 +56,11 @@ namespace BeldeNor.DataAccess
                 {
                     if (FieldDefinition.ForeignKey.ReferenceType == typeof(P))
                     {
-                        FieldDefinition.SetValue(EmptyChild, PK);
-                        return DataHelper.Select(EmptyChild);
+                        // Only the foreign key filters, whatever values a new child would hold.
+                        using (IDbConnection db = DbProvider.OpenDbConnection())
+                        {
+                            return db.Select<C>("[" + FieldDefinition.FieldName + "] = {0}", PK);
+                        }
                     }
                 }
             }
@@ -156,7 +158,7 @@ namespace BeldeNor.DataAccess
                     }
 
                 }
-                var InsertedKey = new object();
+                var InsertedKey = key;
                 if (newItem)
                 {
                     db.Insert(item);
