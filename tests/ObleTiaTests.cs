@@ -57,6 +57,11 @@ namespace Tests
             Assert.True(Lit(m_Form.ledComms, Color.LightGreen), m_Form.lblMessage.Text);
             Assert.Equal("Read Status: done.", m_Form.lblMessage.Text);
 
+            // The lamp keeps its colour when it is drawn again.
+            var picture = new Bitmap(m_Form.ledComms.Width, m_Form.ledComms.Height);
+            m_Form.ledComms.DrawToBitmap(picture, new Rectangle(Point.Empty, picture.Size));
+            Assert.Equal(Color.LightGreen.ToArgb(), picture.GetPixel(picture.Width / 2, picture.Height / 2).ToArgb());
+
             m_Form.btnDisconnect.PerformClick();
             Assert.False(m_Form.ledComms.Active);
         }

@@ -42,9 +42,10 @@ namespace ObleTia
         /// </summary>
         private void SerialPort_DataReceived(object sender, SerialDataReceivedEventArgs e)
         {
-            var stringdata = serialPort.ReadExisting();
-            // The bytes come from the decoded text, not from the wire.
-            var data = Encoding.ASCII.GetBytes(stringdata);
+            // The bytes come from the wire; the text is decoded from them.
+            var data = new byte[serialPort.BytesToRead];
+            serialPort.Read(data, 0, data.Length);
+            var stringdata = Encoding.ASCII.GetString(data);
             SetData(stringdata, data.ToList());
         }
         void SetData(string stringData, List<byte> byteData) {

@@ -76,13 +76,15 @@ namespace ObleTia
         #region Protected methods
         protected override void OnPaint(PaintEventArgs pe)
         {
-            // Every repaint draws a dark grey circle, so a colour set earlier disappears until it
-            // is set again.
+            // Every repaint draws the circle in the colour last set, so the lamp keeps its state.
             BackColor = Color.FromArgb(3, 125, 180);
             BorderStyle = BorderStyle.None;
             base.OnPaint(pe);
             // We now draw an ellipse (circle) to mimic a LED
-            pe.Graphics.FillEllipse(new SolidBrush(Color.DarkGray), locOffset, locOffset, diameter, diameter);
+            using (SolidBrush brush = new SolidBrush(defaultColorActive ? defaultColor : Color.DarkGray))
+            {
+                pe.Graphics.FillEllipse(brush, locOffset, locOffset, diameter, diameter);
+            }
         }
         #endregion
 
@@ -93,6 +95,10 @@ namespace ObleTia
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                tmrBlink.Dispose();
+            }
             base.Dispose(disposing);
         }
         #endregion
@@ -100,12 +106,14 @@ namespace ObleTia
         #region Private methods
         private void SetColour(Color c)
         {
-            // Refresh first repaints the grey circle. The colour is then drawn over it through
+            // Refresh first repaints the circle. The colour is then drawn over it through
             // CreateGraphics.
             Refresh();
-            Graphics g = CreateGraphics();
-            SolidBrush myBrush = new SolidBrush(c);
-            g.FillEllipse(myBrush, locOffset, locOffset, diameter, diameter);
+            using (Graphics g = CreateGraphics())
+            using (SolidBrush myBrush = new SolidBrush(c))
+            {
+                g.FillEllipse(myBrush, locOffset, locOffset, diameter, diameter);
+            }
             // Any colour other than DarkGray becomes the one that blinking and StopBlink restore.
             if (!c.Equals(Color.DarkGray))
             {
