@@ -73,9 +73,8 @@ namespace SMS500Communication
         public static uint ROUTING_NODE_MASK = 0xF0000000;
 
         /// <summary>
-        /// This enum is declared as int, so nodes at 0x80000000 and above are written as negatives.
-        /// -0x70000000 is 0x90000000 (ID 9), -0x60000000 is 0xA0000000 (ID 10) and -0x10000000 is
-        /// 0xF0000000 (ID 15). Cast to uint before comparing with a masked value.
+        /// This enum is declared as int, so nodes at 0x80000000 and above need unchecked to fit.
+        /// Cast to uint before comparing with a masked value.
         /// </summary>
         public enum ROUTING_NODES : int
         {
@@ -85,9 +84,9 @@ namespace SMS500Communication
             ROUTING_NODE_HUB                    = 0x50000000,
             ROUTING_NODE_PILOT_TAG              = 0x60000000,
             ROUTING_NODE_BREAKER_MON            = 0x70000000,
-            ROUTING_NODE_MODBUS                 = -0x70000000,
-            ROUTING_NODE_PTSI                   = -0x60000000,
-            ROUTING_FU2                         = -0x10000000
+            ROUTING_NODE_MODBUS                 = unchecked((int)0x90000000),
+            ROUTING_NODE_PTSI                   = unchecked((int)0xA0000000),
+            ROUTING_FU2                         = unchecked((int)0xF0000000)
         }
 
         /// <summary>

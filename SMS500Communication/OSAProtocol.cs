@@ -172,7 +172,7 @@ namespace SMS500Communication
 
         internal OSAProtocol.RESULT Transmit(SMS500Comms commsExt, TRANSMIT_CONFIG transferConfig, bool translateRequestType = true)
         {
-            Common.WriteLogFile( string.Format("OSAProtocol.Transmit >> begin execution"));
+            Common.WriteLogFile("OSAProtocol.Transmit >> begin execution");
             // Creating the packet generation input variables.
 
             commsExt.m_taskCurrent.taskState.sLastMsg = "About to transmit";
@@ -196,7 +196,7 @@ namespace SMS500Communication
                 numPackets += (uint)transferConfig.Data.Length / 255;
             }          
 
-            Common.WriteLogFile(string.Format("OSAProtocol.Transmit >> This is NOT fragmented commnucation"));
+            Common.WriteLogFile("OSAProtocol.Transmit >> This is NOT fragmented commnucation");
 
             // Each pass rebuilds the packet from transferConfig because AssemblePacket's result
             // replaces packetConfig.Data; reusing it would frame an already framed packet.
@@ -323,7 +323,7 @@ namespace SMS500Communication
 
         internal OSAProtocol.RESULT ReadFrag(SMS500Comms commsExt, TRANSMIT_CONFIG transferConfig, bool translateRequestType)
         {
-            Common.WriteLogFile(string.Format("OSAProtocol.ReadFrag >> Executing function"));
+            Common.WriteLogFile("OSAProtocol.ReadFrag >> Executing function");
 
             OSAProtocol.RESULT transStatus = OSAProtocol.RESULT.SUCCESSFUL;
             List<byte> dataBytes = new List<byte>();
@@ -743,7 +743,6 @@ namespace SMS500Communication
             T outClass = new T();
 
             int offset = (int)startOffSet;
-            Byte[] _packet = data;
 
             try
             {

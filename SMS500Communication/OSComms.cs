@@ -201,7 +201,7 @@ namespace SMS500Communication
                 // Scan the first 256 device ids until all attached smart relay devices are found
                 //
 
-                for (int i = 0; foundSmartRelays < ndevs && i < 256; ++i)
+                for (int i = 0; foundSmartRelays < ndevs && i < UsbBulkDevice.MaxNumDevices; ++i)
                 {
                     if (UsbBulkDevice.IsDeviceIdPresent(i))
                     {
@@ -319,8 +319,8 @@ namespace SMS500Communication
                     if (UsbBulkDevice.IsDeviceIdPresent(m_USBDevID))
                     {
                         m_USBDev = new UsbBulkDevice(m_USBDevID);
-                        m_USBDev.WriteTimeout = (int)OSAProtocol.DEFAULT_TIMEOUT;
-                        m_USBDev.ReadTimeout  = (int)OSAProtocol.DEFAULT_TIMEOUT;
+                        m_USBDev.WriteTimeout = OSAProtocol.DEFAULT_TIMEOUT;
+                        m_USBDev.ReadTimeout  = OSAProtocol.DEFAULT_TIMEOUT;
                     }
                 }
                 else
@@ -350,9 +350,7 @@ namespace SMS500Communication
                                     while(nCount < 4 && retries-- > 0) // Keep trying un til we have a count greater than or equal to an expected returnedData length.
                                     {
                                         byte[] tempBuffer  = new byte[300];
-                                        int    tempNcount  = 0;
-
-                                        tempNcount = m_USBDev.ReadTimed(tempBuffer, tempBuffer.Length, m_USBDev.ReadTimeout); // Attempt to read some data.
+                                        int    tempNcount  = m_USBDev.ReadTimed(tempBuffer, tempBuffer.Length, m_USBDev.ReadTimeout); // Attempt to read some data.
 
                                         if (tempNcount > 0)
                                         {
@@ -369,9 +367,9 @@ namespace SMS500Communication
                                 }
 
                                 //At the moment we will only check that the first byte is the sync byte.
-                                if (returnData[0] == 2)
+                                if (returnData[0] == OSAProtocol.STX)
                                 {
-                                    nLength = (Convert.ToInt16(BitConverter.ToInt16(returnData, 2)) + 2);
+                                    nLength = BitConverter.ToInt16(returnData, 2) + 2;
                                 }
                                 else
                                 {
@@ -391,9 +389,7 @@ namespace SMS500Communication
                                         // Each read asks for the whole body size, even when part
                                         // of the body has already arrived.
                                         byte[] tempBuffer = new byte[nLength - 4];
-                                        int tempNcount = 0;
-
-                                        tempNcount = m_USBDev.Read(tempBuffer, tempBuffer.Length); // Attempt to read the remaining amount of data.
+                                        int tempNcount = m_USBDev.Read(tempBuffer, tempBuffer.Length); // Attempt to read the remaining amount of data.
                                         if (tempNcount > 0)
                                         {
                                             Array.Resize(ref returnData, returnData.Length + tempNcount);

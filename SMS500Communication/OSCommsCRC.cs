@@ -45,12 +45,12 @@ namespace SMS500Communication
         }
 
         /// <summary>
-        /// Table-driven MSB-first CRC-16 with polynomial 4129 (0x1021), seed 0xFFFF and no final
+        /// Table-driven MSB-first CRC-16 with polynomial 0x1021, seed 0xFFFF and no final
         /// XOR. The input "123456789" gives 0x29B1, and empty input returns 0xFFFF.
         /// </summary>
         public class CRC_16_CCITT
         {
-            private const ushort poly = 4129;
+            private const ushort poly = 0x1021;
             private static ushort[] table = new ushort[256];
             private static ushort seedValue = 0xFFFF;
             private static ushort ComputeChecksum(byte[] bytes)
@@ -108,8 +108,6 @@ namespace SMS500Communication
             {
                 uint nBytes = (uint)pData.Length;
 
-                uint poly = polynom;
-
                 uint[] crctable = new uint[16];
 
                 for (int j = 15; j >= 0; j--)
@@ -117,11 +115,11 @@ namespace SMS500Communication
                     uint csr = (uint)j;
                     for (uint i = 4; i > 0; i--)
                     {
-                        uint ft_csr_tmp = (uint)(csr & 1);
+                        uint ft_csr_tmp = csr & 1;
                         csr >>= 1;
                         if (ft_csr_tmp > 0)
                         {
-                            csr ^= poly;
+                            csr ^= polynom;
                         }
                     }
                     crctable[j] = csr;

@@ -41,19 +41,19 @@ namespace SMS500Communication.DTO
         public List<FileSystemObject> GetDirectory(string folderPath = null)
         {
             // Without a path, returns directories other than "." and "..".
-            var foldersFolders = fileSystemObjects.Where(p => p.Attribute == FileAttributes.Directory && p.Name != ".." && p.Name != ".").ToList<FileSystemObject>();
+            var folders = fileSystemObjects.Where(p => p.Attribute == FileAttributes.Directory && p.Name != ".." && p.Name != ".").ToList<FileSystemObject>();
             // With a path, returns every entry whose Path contains it as a substring, files
             // included and regardless of attribute.
-            if (folderPath != null) foldersFolders = fileSystemObjects.Where(p => p.Path.Contains(folderPath)).ToList<FileSystemObject>();
-            return foldersFolders;
+            if (folderPath != null) folders = fileSystemObjects.Where(p => p.Path.Contains(folderPath)).ToList<FileSystemObject>();
+            return folders;
         }
         public List<FileSystemObject> GetFile(string folderPath = null)
         {
             // Matches only entries whose attribute equals Archive exactly, so Archive combined
             // with other flags is left out.
-            var foldersFolders = fileSystemObjects.Where(p => p.Attribute == FileAttributes.Archive).ToList<FileSystemObject>();
-            if (folderPath != null) foldersFolders = foldersFolders.Where(p => p.Path.Contains(folderPath)).ToList<FileSystemObject>();
-            return foldersFolders;
+            var files = fileSystemObjects.Where(p => p.Attribute == FileAttributes.Archive).ToList<FileSystemObject>();
+            if (folderPath != null) files = files.Where(p => p.Path.Contains(folderPath)).ToList<FileSystemObject>();
+            return files;
         }
         public class FileSystemObject
         {
@@ -80,18 +80,15 @@ namespace SMS500Communication.DTO
                 if (Path == "\0") Path = "Root\\";
                 var offset = 0;
                 var fsObject = new FileSystemObject();
-                var temp = BitConverter.ToUInt32(data, offset);
                 // The raw 32-bit value is cast unchecked, so Directory is 0x10 and Archive is
                 // 0x20, as in FileAttributes.
                 fsObject.Attribute = (FileAttributes)BitConverter.ToUInt32(data, offset);
                 offset += 16;
-                temp = BitConverter.ToUInt32(data, offset);
                 fsObject.Size = BitConverter.ToUInt32(data, offset);
                 offset += 4;
-                fsObject.Name = ASCIIEncoding.ASCII.GetString(data, (int)offset, 12);
+                fsObject.Name = ASCIIEncoding.ASCII.GetString(data, offset, 12);
                 // Names shorter than 12 bytes are NUL-padded; the padding is stripped.
                 fsObject.Name = fsObject.Name.Replace("\0", "");
-                fsObject.Name.Replace("\0", "");
                 fsObject.Path = Path;
                 return fsObject;
             }

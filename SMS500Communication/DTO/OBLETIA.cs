@@ -64,11 +64,11 @@ namespace SMS500Communication.DTO
             {
                 // Field order here is the wire order; reordering lines changes the packet and its
                 // CRC.
-                var writeData = new List<byte>() { status, (byte)modifiedBy };
+                var writeData = new List<byte>() { status, modifiedBy };
                 writeData.AddRange(BitConverter.GetBytes(threshold));
                 writeData.AddRange(BitConverter.GetBytes(time));
-                writeData.Add((byte)RTRecordCycle);
-                writeData.Add((byte)tripState);
+                writeData.Add(RTRecordCycle);
+                writeData.Add(tripState);
                 // Reserved fields are sent as well, to keep the packet at its fixed length.
                 writeData.AddRange(BitConverter.GetBytes(timeMultiplier));
                 writeData.AddRange(BitConverter.GetBytes(future00));
@@ -120,7 +120,7 @@ namespace SMS500Communication.DTO
             }
             internal List<byte> GetClassData()
             {
-                var writeData = new List<byte>() { status, (byte)modifiedBy };
+                var writeData = new List<byte>() { status, modifiedBy };
                 writeData.AddRange(BitConverter.GetBytes(userThreshold1));
                 writeData.AddRange(BitConverter.GetBytes(userThreshold2));
                 writeData.AddRange(BitConverter.GetBytes(userTime1));

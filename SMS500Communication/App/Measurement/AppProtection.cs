@@ -104,10 +104,10 @@ namespace SMS500Communication.App.Measurement
 
                 // FramStatus and CoreFWVersion sit between the pilot tags and the breaker monitor
                 // info. BitConverter reads them in the host's byte order.
-                this.FramStatus = BitConverter.ToUInt16(data, (int)startOffset);
+                this.FramStatus = BitConverter.ToUInt16(data, startOffset);
                 startOffset += 2;
 
-                this.CoreFWVersion = BitConverter.ToUInt32(data, (int)startOffset);
+                this.CoreFWVersion = BitConverter.ToUInt32(data, startOffset);
                 startOffset += 4;
 
                 // Breaker monitor info is the last part of the block.
@@ -192,13 +192,13 @@ namespace SMS500Communication.App.Measurement
             /// </summary>
             internal Motor_Trip_Status Set(byte[] data, ref ushort startOffset)
             {
-                var UShort_BoolStatus = BitConverter.ToUInt32(data, startOffset);
+                var UInt_BoolStatus = BitConverter.ToUInt32(data, startOffset);
 
                 var listResults = new List<bool>();
                 // The cast keeps bits 0-15. For example, 0x00010002 gives 0x0002 here and 0x0001
                 // on the next line.
-                listResults.AddRange(Common.ConvertToBool((ushort)UShort_BoolStatus).ToList());
-                listResults.AddRange(Common.ConvertToBool((ushort)(UShort_BoolStatus >> 16)).ToList());
+                listResults.AddRange(Common.ConvertToBool((ushort)UInt_BoolStatus).ToList());
+                listResults.AddRange(Common.ConvertToBool((ushort)(UInt_BoolStatus >> 16)).ToList());
                 startOffset += size;
 
                 return OSAProtocol.ProcessPacketBool<Motor_Trip_Status>(listResults.ToArray());
@@ -283,11 +283,11 @@ namespace SMS500Communication.App.Measurement
             /// </summary>
             internal Feeder_Trip_Status Set(byte[] data, ref ushort startOffset)
             {
-                var UShort_BoolStatus = BitConverter.ToUInt32(data, startOffset);
+                var UInt_BoolStatus = BitConverter.ToUInt32(data, startOffset);
 
                 var listResults = new List<bool>();
-                listResults.AddRange(Common.ConvertToBool((ushort)UShort_BoolStatus).ToList());
-                listResults.AddRange(Common.ConvertToBool((ushort)(UShort_BoolStatus >> 16)).ToList());
+                listResults.AddRange(Common.ConvertToBool((ushort)UInt_BoolStatus).ToList());
+                listResults.AddRange(Common.ConvertToBool((ushort)(UInt_BoolStatus >> 16)).ToList());
                 startOffset += size;
 
                 return OSAProtocol.ProcessPacketBool<Feeder_Trip_Status>(listResults.ToArray());

@@ -25,7 +25,7 @@ namespace SMS500Communication.App.Measurement
         {
             CommsStatus = new OSComms.COMMS_STATUS().Set(data, ref startOffset);
             DSPStatusBits = new DSP_STATUS_BITS().Set(data, ref startOffset);
-            DSPFWVersion = BitConverter.ToUInt32(data, (int)startOffset);
+            DSPFWVersion = BitConverter.ToUInt32(data, startOffset);
             startOffset += 4;
             return this;
         }
@@ -77,7 +77,7 @@ namespace SMS500Communication.App.Measurement
             var UShort_BoolStatus = BitConverter.ToUInt16(data, startOffset);
 
             var listResults = new List<bool>();
-            listResults.AddRange(Common.ConvertToBool((ushort)UShort_BoolStatus).ToList());
+            listResults.AddRange(Common.ConvertToBool(UShort_BoolStatus).ToList());
             startOffset += size;
 
             return OSAProtocol.ProcessPacketBool<DSP_STATUS_BITS>(listResults.ToArray());
@@ -170,7 +170,7 @@ namespace SMS500Communication.App.Measurement
 
         public short[] FutureUse { get; set; }
 
-        public static ushort size = (ushort)98;
+        public static ushort size = 98;
 
         public APPMEASUREMENTS()
         {
