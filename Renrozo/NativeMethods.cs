@@ -268,8 +268,7 @@ namespace Renrozo
         {
             // No pinning is done here; the caller must keep the memory behind the pointer valid
             // and unmoved until the call returns.
-            int got = _Write(hDevice, pBuffer.ToPointer(), NumBytes);
-            return got;
+            return _Write(hDevice, pBuffer.ToPointer(), NumBytes);
         }
         /// <summary>
         /// P/Invoke Method for USBBULK_WriteRead
@@ -311,8 +310,7 @@ namespace Renrozo
         {
             // Both pointers are passed straight through; the caller must keep both unmanaged
             // regions valid for the whole call.
-            int wrRd = _WriteRead(hDevice, pWrBuffer.ToPointer(), WrNumBytes, pRdBuffer.ToPointer(), RdNumBytes);
-            return wrRd;
+            return _WriteRead(hDevice, pWrBuffer.ToPointer(), WrNumBytes, pRdBuffer.ToPointer(), RdNumBytes);
         }
         /// <summary>
         /// P/Invoke Method for USBBULK_GetConfigDescriptor

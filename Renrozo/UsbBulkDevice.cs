@@ -574,8 +574,7 @@ namespace Renrozo {
 		/// </summary>
 		private static UsbBulkNotificationFunc _GetCallBack()
 		{
-			UsbBulkNotificationFunc ret = new UsbBulkNotificationFunc(_OnDevNotification);
-			return ret;
+			return new UsbBulkNotificationFunc(_OnDevNotification);
 		}
 
 		/// <summary>
@@ -600,7 +599,7 @@ namespace Renrozo {
 				DeviceCount = 0;
                 for (int i = 0; i < Inst.OpenCnt.Length; i++) {
                     Inst.OpenCnt[i] = 0;
-                    Inst.DeviceIdPresent[i] = false; ;
+                    Inst.DeviceIdPresent[i] = false;
                 }
                 // Init receives the delegate held in the static readonly field, not a new one,
                 // because a marshaled function pointer does not keep its delegate alive; the
