@@ -21,7 +21,7 @@ namespace BeldeNor
         }
 
         #endregion
-        #region Ro methods
+        #region Delegates
 
         public delegate void InvokeIfRequiredDelegate<T>(T obj) where T : ISynchronizeInvoke;
         #endregion
@@ -46,8 +46,7 @@ namespace BeldeNor
         public static List<LocalCOMPorts> GetCOMPorts()
         {
             int num;
-            List<LocalCOMPorts> COMStructure = new List<LocalCOMPorts>();
-            COMStructure = SerialPort.GetPortNames().Where(a => int.TryParse(a.Replace("COM", ""), out num)).Select(a => new LocalCOMPorts() { index = Convert.ToInt16(a.Replace("COM", "")), DisplayName = string.Format("{0}", a), Value = a, Present = true }).ToList();
+            List<LocalCOMPorts> COMStructure = SerialPort.GetPortNames().Where(a => int.TryParse(a.Replace("COM", ""), out num)).Select(a => new LocalCOMPorts() { index = Convert.ToInt16(a.Replace("COM", "")), DisplayName = string.Format("{0}", a), Value = a, Present = true }).ToList();
             for (int i = 1; i <= 64; i++)
             {
                 string iname = string.Format("COM{0}", i);
@@ -156,12 +155,11 @@ namespace BeldeNor
                 throw ex;
             }
         }
-        public static string ClasstoSting(object o, bool SendToLogFile = false)
+        public static string ClasstoSting(object item, bool SendToLogFile = false)
         {
             string result = string.Empty;
             try
             {
-                object item = o;
                 result = string.Format("Start || Object Type: {0}", item.GetType().Name, Environment.NewLine);
                 var objProperties = item.GetType().GetProperties();
                 for (int i = 0; i < objProperties.Length; i++)

@@ -40,8 +40,7 @@ namespace BeldeNor.DataAccess
                 {
                     if (FieldDefinition.ForeignKey.ReferenceType == typeof(P))
                     {
-                        var K = FieldDefinition.GetValue(child);
-                        return GetByPK<P>(K);
+                        return GetByPK<P>(FieldDefinition.GetValue(child));
                     }
                 }
             }
