@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO.Ports;
 using System.Linq;
 using System.Text;
-using ObleTia;
 using System.Threading;
 namespace ObleTia
 {
